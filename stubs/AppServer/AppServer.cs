@@ -12,7 +12,8 @@ using Mono.Data.Sqlite;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Single,
+        IncludeExceptionDetailInFaults = true)]
     public class KNmInyreWCF : IKNmInyreWCF
     {
         static readonly SqliteConnection db = Open();
@@ -168,7 +169,7 @@ namespace AppServer
         {
             try
             {
-                pDataOUT = Run(Convert.ToString(pDataIN[0]), Tail(pDataIN), command => Rows(command, 0)).ToArray();
+                pDataOUT = Run(Convert.ToString(pDataIN[0]), Tail(pDataIN), command => Rows(command, 0)).ConvertAll(row => (object)row).ToArray();
                 pStError = "";
                 return 0;
             }

@@ -38,9 +38,8 @@ namespace AppServer
 
         static void Main(string[] args)
         {
-            int port = int.Parse(args[0]);
-            Host(port);
-            Console.WriteLine("AppServer listening on net.tcp://localhost:" + port + "/KNmInyreWCF");
+            ServiceHost host = Host(int.Parse(args[0]));
+            Console.WriteLine("AppServer listening on " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -169,6 +168,8 @@ namespace AppServer
         {
             try
             {
+                // Each row goes in as object, so the array is an object[] and not an object[][],
+                // which Mono's WCF fails to send.
                 pDataOUT = Run(Convert.ToString(pDataIN[0]), Tail(pDataIN), command => Rows(command, 0)).ConvertAll(row => (object)row).ToArray();
                 pStError = "";
                 return 0;

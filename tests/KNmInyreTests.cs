@@ -197,6 +197,18 @@ namespace KNmInyreBD.Tests
         }
 
         [Fact]
+        public void DroppedConnection_FailedSignInAgain_ThrowsComExceptionWithItsText()
+        {
+            object dataOut;
+            string error;
+            Assert.Equal(1, client.ProgramLogin(new object[] { "ana", "" }, out dataOut, out error));
+            host.Close();
+            host = AppServer.KNmInyreWCF.Host(port);
+            COMException e = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Equal("Falta la clave", e.Message);
+        }
+
+        [Fact]
         public void ProgramLogin_WithTheServerGone_ReturnsZeroAndTheError()
         {
             Login();

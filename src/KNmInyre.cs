@@ -596,7 +596,9 @@ namespace KNmInyreBD
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInyreWCF> factory =
                 new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInyreWCF>(valueA, valueB);
 
-            // Replaces the current channel without closing the previous one.
+            // Aborts the previous channel before replacing it, so that its connection is released.
+            if (this.com != null)
+                ((System.ServiceModel.IClientChannel)this.com).Abort();
             this.com = factory.Channel;
         }
 

@@ -10,7 +10,7 @@ namespace KNmInyreBD
     [Guid("8CD01CFA-DCE8-401C-BD6C-0005870B57E3")]
     public interface IKNmInyre
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT); 
         DateTime BuscarFechaServidor();
@@ -33,8 +33,8 @@ namespace KNmInyreBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 		public KNmInyre()
 		{
@@ -47,7 +47,7 @@ namespace KNmInyreBD
 			// Rebuilds the channel from the address values saved by the last Set_Appserver call
 			// and logs in again with the input saved by the last ProgramLogin. Before either has
 			// been called, both are null.
-			this.Set_Appserver(g_valueA, g_valueB);
+			this.Set_Appserver(g_host, g_port);
 			// Only a return value of 1 counts as a failed login here. ProgramLogin itself returns
 			// 0 on communication or timeout errors, so a reconnect that cannot reach the server
 			// passes this check without throwing.
@@ -587,14 +587,14 @@ namespace KNmInyreBD
 
         /************************************************************/
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // Saved so that InicializaServer can rebuild the channel later with the same values.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInyreWCF> factory =
-                new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInyreWCF>(valueA, valueB);
+                new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmInyreWCF>(host, port);
 
             // Aborts the previous channel before replacing it, so that its connection is released.
             if (this.com != null)

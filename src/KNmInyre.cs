@@ -317,13 +317,13 @@ namespace KNmInyreBD
             {
                 // The raw input is saved before the cast so that InicializaServer can log in again
                 // with the same data after a reconnect.
-                this.g_data_in = (Object)p_data_in;
+                this.g_data_in = p_data_in;
                 Object[] pDataIN = (Object[])p_data_in;
                 Object[] pDataOUT;
                 // The service's error text goes straight to p_txtError. A nonzero result does not
                 // throw here; the caller decides what to do with it.
                 int iResult = this.com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
-                p_data_out = (Object[])pDataOUT;
+                p_data_out = pDataOUT;
                 return iResult;
             }
             catch (System.ServiceModel.FaultException e)
@@ -493,8 +493,7 @@ namespace KNmInyreBD
             try
             {
                 object[] pData = (Object[])pDataIN;
-                int iResult = this.com.GenerarRMT(pData);
-                return iResult;
+                return this.com.GenerarRMT(pData);
             }
             catch (System.ServiceModel.FaultException e)
             {
